@@ -34,4 +34,4 @@ finally
 }
 return 0;
 
-static string Show(object value) => value is object[] items ? "[" + string.Join(", ", Array.ConvertAll(items, Show)) + "]" : Convert.ToString(value);
+static string Show(object value) => value is object[] items ? "[" + string.Join(", ", Array.ConvertAll(items, Show)) + "]" : value is DBNull ? "DBNull" : Convert.ToString(value);
