@@ -19,11 +19,6 @@ namespace KSocroacBD.Tests
             return client;
         }
 
-        private bool Printed(string line)
-        {
-            lock (server.Lines) return server.Lines.Contains(line);
-        }
-
         [Fact]
         public void ProgramLogin_AnswersTheUserOrTheServersError()
         {
@@ -44,7 +39,7 @@ namespace KSocroacBD.Tests
             Assert.Equal(0, errorCount);
             Assert.Equal(new object[] { "1001", "Ana" }, client.AS_GetRecords("Empleados", -1, out int records, 0, null, ref parameters, ref ownerData));
             Assert.Equal(2, records);
-            Assert.True(Printed("AS_GetRecords(\"Empleados\", -1, 0, \"\", [\"\"])"));
+            Assert.True(server.Printed("AS_GetRecords(\"Empleados\", -1, 0, \"\", [\"\"])"));
             Assert.Contains("Empleados", (string)client.AS_GetProviderNames());
         }
 
@@ -72,7 +67,7 @@ namespace KSocroacBD.Tests
             Assert.Equal(2, client.GenerarRMT(new object[] { 1, 2 }));
             client.AsignaEmpresa(new object[] { "EMP9" });
             client.ActualizarSalidas("NM9");
-            Assert.True(Printed("AsignaEmpresa([\"EMP9\"])") && Printed("ActualizarSalidas(\"NM9\")"));
+            Assert.True(server.Printed("AsignaEmpresa([\"EMP9\"])") && server.Printed("ActualizarSalidas(\"NM9\")"));
             Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out object rows, out string error));
             Assert.Equal(new object[] { "SELECT 1" }, rows);
             Assert.Equal("", error);
@@ -95,15 +90,15 @@ namespace KSocroacBD.Tests
         public void AfterTheServerRestarts_CallsOpenANewChannelAndLogInAgain()
         {
             KSocroac updates = LogIn(), sql = LogIn();
-            int before = server.Lines.Count;
             server.Stop();
             server.Start();
             object ownerData = null;
             Assert.Equal(DBNull.Value, updates.AS_ApplyUpdates("Cargos", new object[] { "C1" }, 0, out _, ref ownerData));
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _));
-            string login = "ProgramLogin([\"ana\", \"secreto\"])";
+            string login = "ProgramLogin([\"ana\", \"secreto\"])", sqlLine = "EjecutarSQL([\"SELECT 1\"])";
+            Assert.True(server.Printed(sqlLine));
             lock (server.Lines)
-                Assert.Equal(new[] { login, "AS_ApplyUpdates(\"Cargos\", [\"C1\"], 0)", login, "EjecutarSQL([\"SELECT 1\"])" }, server.Lines.Skip(before + 1));
+                Assert.Equal(new[] { login, "AS_ApplyUpdates(\"Cargos\", [\"C1\"], 0)", login, sqlLine }, server.Lines.Skip(1));
         }
 
         [Fact]

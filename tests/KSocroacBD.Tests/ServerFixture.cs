@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -15,6 +16,7 @@ namespace KSocroacBD.Tests
         private Process process;
 
         public string Port { get; }
+        // What the server has printed since it last started.
         public List<string> Lines { get; } = new List<string>();
 
         public ServerFixture()
@@ -28,6 +30,7 @@ namespace KSocroacBD.Tests
 
         public void Start()
         {
+            lock (Lines) Lines.Clear();
             var output = new DirectoryInfo(AppContext.BaseDirectory);
             string exe = Path.Combine(output.FullName, "../../../../../stubs/KSocroacWCF/bin", output.Parent.Name, "net48/KSocroacWCF.exe");
             process = Process.Start(new ProcessStartInfo("mono", $"{exe} net.tcp://localhost:{Port}/KSocroacWCF") { RedirectStandardOutput = true });
@@ -40,6 +43,15 @@ namespace KSocroacBD.Tests
             };
             process.BeginOutputReadLine();
             Assert.True(listening.Task.Wait(TimeSpan.FromSeconds(30)), "the stand-in server did not start");
+        }
+
+        // Whether the server prints this line within 10 s: its output arrives through a pipe, after the call's reply.
+        public bool Printed(string line)
+        {
+            for (int tries = 0; tries < 100; tries++, Thread.Sleep(100))
+                lock (Lines)
+                    if (Lines.Contains(line)) return true;
+            return false;
         }
 
         public void Stop()
