@@ -68,17 +68,10 @@ namespace KSocroacBD
 
                 return obj;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (obj == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return obj;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -501,15 +494,10 @@ namespace KSocroacBD
 
                 return tmpResult;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                var data_in = (object[])pDataIN;
-                object[] data_out;
-                int tmpResult = com.EjecutarSQL(data_in, out data_out, out pStError);
-                pDataOUT = data_out;
-
-                return tmpResult;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

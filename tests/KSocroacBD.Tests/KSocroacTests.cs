@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KSocroacBD.Tests
@@ -99,6 +102,28 @@ namespace KSocroacBD.Tests
             Assert.True(server.Printed(sqlLine));
             lock (server.Lines)
                 Assert.Equal(new[] { login, "AS_ApplyUpdates(\"Cargos\", [\"C1\"], 0)", login, sqlLine }, server.Lines.Skip(1));
+        }
+
+        [Fact]
+        public async Task WhenTheReplyTimesOut_TheUpdateAndTheSQLAreNotSentAgain()
+        {
+            KSocroac updates = LogIn(), sql = LogIn();
+            foreach (var client in new[] { updates, sql })
+                ((IContextChannel)typeof(KSocroac).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromSeconds(1);
+            server.Signal("STOP");
+            var resume = Task.Delay(3000).ContinueWith(_ => server.Signal("CONT"));
+            object ownerData = null;
+            var update = Task.Run(() => updates.AS_ApplyUpdates("Turnos", new object[] { "T1" }, 0, out _, ref ownerData));
+            var statement = Task.Run(() => sql.EjecutarSQL(new object[] { "DELETE T1" }, out _, out _));
+            await Assert.ThrowsAsync<COMException>(() => update);
+            await Assert.ThrowsAsync<COMException>(() => statement);
+            await resume;
+            foreach (var line in new[] { "AS_ApplyUpdates(\"Turnos\", [\"T1\"], 0)", "EjecutarSQL([\"DELETE T1\"])" })
+            {
+                Assert.True(server.Printed(line));
+                lock (server.Lines)
+                    Assert.Single(server.Lines, line);
+            }
         }
 
         [Fact]

@@ -54,6 +54,9 @@ namespace KSocroacBD.Tests
             return false;
         }
 
+        // Sends the server a signal: STOP pauses it, CONT resumes it.
+        public void Signal(string signal) => Process.Start("kill", $"-{signal} {process.Id}").WaitForExit();
+
         public void Stop()
         {
             process.Kill();
