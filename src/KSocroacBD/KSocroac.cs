@@ -11,7 +11,7 @@ namespace KSocroacBD
     [Guid("208495FE-8C2D-474C-8220-D7D348854891")]
     public interface IKSocroac
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -33,8 +33,8 @@ namespace KSocroacBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         #region IAppServer Members
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -535,7 +535,7 @@ namespace KSocroacBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -543,11 +543,11 @@ namespace KSocroacBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<IKSocroacWCF>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new KactusDiscovery.ServiceWrapper<IKSocroacWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
