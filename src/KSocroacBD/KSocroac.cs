@@ -275,9 +275,8 @@ namespace KSocroacBD
             try
             {
                 g_data_in = p_data_in;
-                object[] data_in = (object[])p_data_in;
                 object[] data_out;
-                int tmpResult = com.ProgramLogin(data_in, out data_out, out p_txtError);
+                int tmpResult = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
 
                 return tmpResult;
@@ -395,9 +394,8 @@ namespace KSocroacBD
         {
             try
             {
-                object[] pArrPrograma_ = (object[])pArrPrograma;
                 object[] pDataOUT_;
-                com.BuscarPathProgramaArreglo(pArrPrograma_, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_);
                 pDataOUT = pDataOUT_;
             }
             catch (FaultException ex)
@@ -422,9 +420,7 @@ namespace KSocroacBD
         {
             try
             {
-                object[] pDataIN_ = (object[])pDataIN;
-                int tmpResult = com.GenerarRMT(pDataIN_);
-                return tmpResult;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -448,8 +444,7 @@ namespace KSocroacBD
         {
             try
             {
-                object[] pDataIN_ = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN_);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -473,9 +468,8 @@ namespace KSocroacBD
         {
             try
             {
-                var data_in = (object[])pDataIN;
                 object[] data_out;
-                int tmpResult = com.EjecutarSQL(data_in, out data_out, out pStError);
+                int tmpResult = com.EjecutarSQL((object[])pDataIN, out data_out, out pStError);
                 pDataOUT = data_out;
 
                 return tmpResult;
@@ -487,9 +481,8 @@ namespace KSocroacBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var data_in = (object[])pDataIN;
                 object[] data_out;
-                int tmpResult = com.EjecutarSQL(data_in, out data_out, out pStError);
+                int tmpResult = com.EjecutarSQL((object[])pDataIN, out data_out, out pStError);
                 pDataOUT = data_out;
 
                 return tmpResult;
@@ -509,9 +502,8 @@ namespace KSocroacBD
         {
             try
             {
-                object[] pDataIn_ = (object[])pDataIn;
                 object[] pDataOut_;
-                int tmpResult = com.EnviaCorreo(pDataIn_, out pDataOut_, out pStError);
+                int tmpResult = com.EnviaCorreo((object[])pDataIn, out pDataOut_, out pStError);
                 pDataOut = pDataOut_;
                 return tmpResult;
             }
@@ -561,13 +553,13 @@ namespace KSocroacBD
         {
             if ((com != null))
             {
-                if (((IClientChannel)(com)).State == CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)(com)).Abort();
+                    ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((ICommunicationObject)((IClientChannel)(com))).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
